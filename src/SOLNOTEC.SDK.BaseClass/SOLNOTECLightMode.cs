@@ -1,0 +1,7 @@
+namespace SOLNOTEC.BaseClass
+{
+  public enum SOLNOTECLightMode
+  {
+    hsv
+  }
+}

@@ -1,0 +1,9 @@
+namespace SOLNOTEC.SDK.Extension
+{
+  public class CPLLCSDKSettings
+  {
+    private string _coverType = string.Empty;
+
+    public string coverType { get => _coverType; set => _coverType = value; }
+  }
+}
