@@ -36,7 +36,8 @@ namespace SOLNOTEC.SDK.Tests
 
       var flag = Path.Combine(SOLNOTECLicenseFiles.RalvotecLogDir, assembly.GetName().Name);
       File.WriteAllText(flag, string.Empty);
-      Assert.True(SpinWait.SpinUntil(() => debug.isOn, 5000));
+      Assert.True(SpinWait.SpinUntil(() => changes.Count == 1, 5000));
+      Assert.True(debug.isOn);
       Assert.Equal(new[] { true }, changes);
 
       var output = new StringWriter();
@@ -47,7 +48,8 @@ namespace SOLNOTEC.SDK.Tests
       Assert.Contains("TestModule hello", output.ToString());
 
       File.Delete(flag);
-      Assert.True(SpinWait.SpinUntil(() => !debug.isOn, 5000));
+      Assert.True(SpinWait.SpinUntil(() => changes.Count == 2, 5000));
+      Assert.False(debug.isOn);
       Assert.Equal(new[] { true, false }, changes);
     }
   }
