@@ -16,7 +16,6 @@ namespace SOLNOTEC.Support
     private readonly int _port;
     private readonly bool _broadcast, _exclusive, _reuseAddress, _multicast;
     private bool _traceRx;
-    private bool _isRunning;
     private Socket _socket;
 
     public SOLNOTECUdp(string address, int port, bool broadcast, bool exclusive, bool reuseAddress, bool multicast)
@@ -30,7 +29,7 @@ namespace SOLNOTEC.Support
     }
 
     public bool traceRx { get => _traceRx; set => _traceRx = value; }
-    public bool IsRunning { get => _isRunning; private set => _isRunning = value; }
+    public bool IsRunning { get => _socket != null; }
 
     public void Start()
     {
@@ -43,7 +42,6 @@ namespace SOLNOTEC.Support
         _socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, _reuseAddress);
         _socket.Bind(new IPEndPoint(IPAddress.Any, _port));
         if (_multicast) _socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, new MulticastOption(IPAddress.Parse(_address)));
-        IsRunning = true;
         new Thread(receive) { IsBackground = true, Name = $"SOLNOTECUdp-{_port}" }.Start(_socket);
       }
       catch (Exception ex)
@@ -60,7 +58,6 @@ namespace SOLNOTEC.Support
     public void Stop()
     {
       onConsole?.Invoke($"SOLNOTECUdp.Stop() {_address}:{_port}");
-      IsRunning = false;
       _socket?.Close();
       _socket = null;
     }
@@ -78,14 +75,14 @@ namespace SOLNOTEC.Support
         {
           EndPoint from = new IPEndPoint(IPAddress.Any, 0);
           var n = socket.ReceiveFrom(buffer, ref from);
-          if (!IsRunning || socket != _socket) return;
+          if (socket != _socket) return;
           var text = Encoding.UTF8.GetString(buffer, 0, n);
           if (traceRx) onConsole?.Invoke($"SOLNOTECUdp.receive() {from} {text}");
           onDataString?.Invoke((IPEndPoint)from, text);
         }
         catch (Exception ex)
         {
-          if (!IsRunning || socket != _socket) return;
+          if (socket != _socket) return;
           onException?.Invoke($"SOLNOTECUdp.receive() {_address}:{_port}", ex);
         }
       }
