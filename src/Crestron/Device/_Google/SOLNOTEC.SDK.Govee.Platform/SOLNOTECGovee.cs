@@ -187,7 +187,7 @@ namespace SOLNOTEC.Devices
       }
       SendUdp(msg(cmd, data), new IPEndPoint(ip, controlPort));
     }
-    private static bool IpAddr(string s) { return IPAddress.TryParse(s, out IPAddress ip); }
+    private static bool IpAddr(string s) { return IPAddress.TryParse(s, out _); }
     private static string msg(string cmd, JObject data) // { "msg": { "cmd": string, "data": JObject } }
     {
       return new JObject { [GoveeProtocol.messageWrapper] = new JObject { [GoveeProtocol.commandField] = cmd, [GoveeProtocol.dataField] = data } }.ToString(Formatting.None);
@@ -232,9 +232,9 @@ namespace SOLNOTEC.Devices
         var root = JObject.Parse(m.Text);
         var inner = root[GoveeProtocol.messageWrapper] as JObject;
 
-        if (!(inner == null))
+        if (inner != null)
         {
-          var cmd = inner?.Value<string>(GoveeProtocol.commandField) ?? string.Empty;
+          var cmd = inner.Value<string>(GoveeProtocol.commandField) ?? string.Empty;
           var jData = inner[GoveeProtocol.dataField] as JObject;
           if (jData != null) switch (cmd)
             {

@@ -179,9 +179,9 @@ namespace SOLNOTEC.Devices
 
       var color = new JObject
       {
-        [GoveeProtocol.redField] = (int)R,
-        [GoveeProtocol.greenField] = (int)G,
-        [GoveeProtocol.blueField] = (int)B,
+        [GoveeProtocol.redField] = R,
+        [GoveeProtocol.greenField] = G,
+        [GoveeProtocol.blueField] = B,
       };
       SendCommand(GoveeProtocol.colorCommand, new JObject
       {
@@ -201,7 +201,7 @@ namespace SOLNOTEC.Devices
     /// <summary>Brightness expected by the device, clamped to 1..100.</summary>
     private int DeviceBrightness()
     {
-      return (int)Math.Max(1L, Math.Min(100L, IScale.toDevice(_lastBrightness)));
+      return Math.Max(1, Math.Min(IScale.deviceMax, IScale.toDevice(_lastBrightness)));
     }
 
     private void SendCommand(string cmd, JObject data)
