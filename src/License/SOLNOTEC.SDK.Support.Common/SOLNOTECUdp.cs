@@ -58,8 +58,9 @@ namespace SOLNOTEC.Support
     public void Stop()
     {
       onConsole?.Invoke($"SOLNOTECUdp.Stop() {_address}:{_port}");
-      _socket?.Close();
+      var socket = _socket;
       _socket = null;
+      socket?.Close();
     }
     public void Dispose()
     {
